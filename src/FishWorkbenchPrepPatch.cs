@@ -64,8 +64,7 @@ namespace CalreTo
                 Recipe clone = Object.Instantiate(recipe);
                 clone.name = recipe.name + "_OdinWorkbench";
                 clone.m_craftingStation = workbench;
-                // Any workbench level meets this recipe, although the log line below says level-2.
-                clone.m_minStationLevel = 1;
+                clone.m_minStationLevel = 2;
                 workbenchClones.Add(clone);
                 Plugin.Log.LogInfo("[BelmeLixFishing] Added level-2 Workbench recipe for '" + recipe.m_item.gameObject.name + "' (cloned from its Food Preparation Table recipe).");
             }
