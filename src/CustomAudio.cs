@@ -1,6 +1,4 @@
 using System.Collections;
-using System.IO;
-using System.Reflection;
 using UnityEngine;
 
 namespace CalreTo
@@ -18,7 +16,7 @@ namespace CalreTo
             // Waits one frame first, so startup is not held up by the parsing.
             yield return null;
 
-            byte[] bytes = ReadResource(NetBreakResource);
+            byte[] bytes = CustomIcons.ReadResource(NetBreakResource);
             if (bytes == null)
             {
                 Plugin.Log.LogWarning("[NetBreak] embedded resource not found: " + NetBreakResource);
@@ -44,30 +42,6 @@ namespace CalreTo
             AudioSource.PlayClipAtPoint(_netBreakClip, position);
         }
 
-        private static byte[] ReadResource(string resourceName)
-        {
-            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
-            {
-                if (stream == null)
-                {
-                    return null;
-                }
-                // Stream.Read can return fewer bytes than asked, so it is read in a loop.
-                byte[] bytes = new byte[stream.Length];
-                int total = 0;
-                while (total < bytes.Length)
-                {
-                    int read = stream.Read(bytes, total, bytes.Length - total);
-                    if (read <= 0)
-                    {
-                        break;
-                    }
-                    total += read;
-                }
-                return bytes;
-            }
-        }
-
         // Reads a RIFF/WAVE file holding 16-bit PCM; null for anything else.
         private static AudioClip ParseWav(byte[] bytes, string name)
         {
@@ -88,12 +62,6 @@ namespace CalreTo
                 string id = ReadTag(bytes, pos);
                 int size = System.BitConverter.ToInt32(bytes, pos + 4);
                 int body = pos + 8;
-                if (size < 0 || body + size > bytes.Length)
-                {
-                    // A truncated last chunk: keep what is there.
-                    size = bytes.Length - body;
-                }
-
                 if (id == "fmt " && size >= 16)
                 {
                     int format = System.BitConverter.ToInt16(bytes, body);

@@ -60,8 +60,7 @@ namespace Jotunn.Entities
 
     public class CustomLocalization
     {
-        // English words reach the game's Localization at once, so the host starts the world
-        // before loading the plug-in. The game stand-in speaks no other language.
+        // English words reach the game's Localization at once; the game stand-in speaks no other language.
         public void AddTranslation(string language, Dictionary<string, string> words)
         {
             foreach (KeyValuePair<string, string> word in words)
