@@ -8,7 +8,6 @@ namespace UnityEngine
         public static float time => (float)Engine.s_time;
         public static float deltaTime => fixedDeltaTime;
         public static float fixedDeltaTime => 0.02f;
-        public static int frameCount => Engine.s_frame;
     }
 
     public static class Engine

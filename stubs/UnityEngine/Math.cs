@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine: math types (vectors, rotations, Mathf, Random, Bounds, Rect, Color).
+// Stand-in of the Unity engine: math types (vectors, rotations, Mathf, Random, Bounds, Rect).
 using System;
 using System.Globalization;
 
@@ -15,25 +15,9 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public static Vector2 zero => new Vector2(0f, 0f);
-        public static Vector2 one => new Vector2(1f, 1f);
-
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
-        public Vector2 normalized
-        {
-            get
-            {
-                float m = magnitude;
-                return m > 1e-5f ? new Vector2(x / m, y / m) : zero;
-            }
-        }
-
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
 
         public override string ToString()
         {
@@ -59,9 +43,7 @@ namespace UnityEngine
         public static Vector3 up => new Vector3(0f, 1f, 0f);
         public static Vector3 down => new Vector3(0f, -1f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
-        public static Vector3 back => new Vector3(0f, 0f, -1f);
         public static Vector3 right => new Vector3(1f, 0f, 0f);
-        public static Vector3 left => new Vector3(-1f, 0f, 0f);
 
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
@@ -75,24 +57,11 @@ namespace UnityEngine
             }
         }
 
-        public void Normalize()
-        {
-            this = normalized;
-        }
-
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 
         public static Vector3 Cross(Vector3 a, Vector3 b)
         {
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        }
-
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return a + (b - a) * t;
         }
 
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
@@ -108,16 +77,6 @@ namespace UnityEngine
             return current + d / dist * maxDistanceDelta;
         }
 
-        public static Vector3 Min(Vector3 a, Vector3 b)
-        {
-            return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
-        }
-
-        public static Vector3 Max(Vector3 a, Vector3 b)
-        {
-            return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
-        }
-
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
@@ -128,9 +87,6 @@ namespace UnityEngine
         // Equal when closer than 1e-5.
         public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
-
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
 
         public override string ToString()
         {
@@ -310,14 +266,6 @@ namespace UnityEngine
             return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
 
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            // Angle of the rotation from a to b; atan2 stays precise for small angles.
-            Quaternion r = Inverse(a.normalized) * b.normalized;
-            double s = Math.Sqrt(r.x * r.x + r.y * r.y + r.z * r.z);
-            return (float)(2.0 * Math.Atan2(s, Math.Abs(r.w)) * (180.0 / Math.PI));
-        }
-
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(
@@ -343,28 +291,17 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Infinity = float.PositiveInfinity;
-        public const float Epsilon = float.Epsilon;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
 
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int i) => Math.Abs(i);
-        public static float Min(float a, float b) => a < b ? a : b;
-        public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
 
         public static float Clamp(float value, float min, float max) => value < min ? min : (value > max ? max : value);
         public static int Clamp(int value, int min, int max) => value < min ? min : (value > max ? max : value);
-        public static float Clamp01(float value) => Clamp(value, 0f, 1f);
 
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-
-        public static float InverseLerp(float a, float b, float value)
-        {
-            return a != b ? Clamp01((value - a) / (b - a)) : 0f;
-        }
+        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp(t, 0f, 1f);
 
         public static float MoveTowards(float current, float target, float maxDelta)
         {
@@ -378,18 +315,7 @@ namespace UnityEngine
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
-        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-        public static float Acos(float f) => (float)Math.Acos(f);
-        public static float Floor(float f) => (float)Math.Floor(f);
-        public static float Round(float f) => (float)Math.Round(f);
         public static int RoundToInt(float f) => (int)Math.Round(f);
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
-        public static float Sign(float f) => f >= 0f ? 1f : -1f;
-
-        public static bool Approximately(float a, float b)
-        {
-            return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
-        }
 
         // Gradient noise on the integer lattice, smoothed with a fade curve, in 0..1.
         public static float PerlinNoise(float x, float y)
@@ -407,7 +333,7 @@ namespace UnityEngine
             float nx0 = n00 + (n10 - n00) * u;
             float nx1 = n01 + (n11 - n01) * u;
             float n = nx0 + (nx1 - nx0) * v;
-            return Clamp01(0.5f + 0.5f * n);
+            return Clamp(0.5f + 0.5f * n, 0f, 1f);
         }
 
         private static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
@@ -439,18 +365,6 @@ namespace UnityEngine
     {
         private static System.Random s_rng = new System.Random(12345);
 
-        public static void InitState(int seed)
-        {
-            s_rng = new System.Random(seed);
-        }
-
-        public static float value => (float)s_rng.NextDouble();
-
-        public static float Range(float min, float max) => min + (float)s_rng.NextDouble() * (max - min);
-
-        // max is exclusive.
-        public static int Range(int min, int max) => max > min ? s_rng.Next(min, max) : min;
-
         public static Vector2 insideUnitCircle
         {
             get
@@ -461,18 +375,6 @@ namespace UnityEngine
             }
         }
 
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                double z = s_rng.NextDouble() * 2.0 - 1.0;
-                double angle = s_rng.NextDouble() * 2.0 * Math.PI;
-                double r = Math.Sqrt(Math.Max(0.0, 1.0 - z * z));
-                return new Vector3((float)(r * Math.Cos(angle)), (float)(r * Math.Sin(angle)), (float)z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Cbrt(s_rng.NextDouble());
     }
 
     public struct Bounds
@@ -486,23 +388,9 @@ namespace UnityEngine
             m_extents = size * 0.5f;
         }
 
-        public Vector3 center
-        {
-            get { return m_center; }
-            set { m_center = value; }
-        }
-
-        public Vector3 size
-        {
-            get { return m_extents * 2f; }
-            set { m_extents = value * 0.5f; }
-        }
-
-        public Vector3 extents
-        {
-            get { return m_extents; }
-            set { m_extents = value; }
-        }
+        public Vector3 center => m_center;
+        public Vector3 size => m_extents * 2f;
+        public Vector3 extents => m_extents;
 
         public Vector3 min => m_center - m_extents;
         public Vector3 max => m_center + m_extents;
@@ -515,19 +403,10 @@ namespace UnityEngine
 
         public void Encapsulate(Vector3 point)
         {
-            SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-        }
-
-        public void Encapsulate(Bounds bounds)
-        {
-            SetMinMax(Vector3.Min(min, bounds.min), Vector3.Max(max, bounds.max));
-        }
-
-        public bool Contains(Vector3 point)
-        {
             Vector3 lo = min;
             Vector3 hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
+            SetMinMax(new Vector3(Math.Min(lo.x, point.x), Math.Min(lo.y, point.y), Math.Min(lo.z, point.z)),
+                new Vector3(Math.Max(hi.x, point.x), Math.Max(hi.y, point.y), Math.Max(hi.z, point.z)));
         }
 
         public bool Intersects(Bounds other)
@@ -538,15 +417,6 @@ namespace UnityEngine
             Vector3 ohi = other.max;
             return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
         }
-
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
-        }
-
-        public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
     }
 
     public struct Rect
@@ -563,30 +433,5 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
-    }
-
-    public struct Color
-    {
-        public float r;
-        public float g;
-        public float b;
-        public float a;
-
-        public Color(float r, float g, float b, float a)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
-
-        public Color(float r, float g, float b) : this(r, g, b, 1f)
-        {
-        }
-
-        public static Color white => new Color(1f, 1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f, 1f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
     }
 }

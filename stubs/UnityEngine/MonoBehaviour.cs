@@ -38,11 +38,6 @@ namespace UnityEngine
             return found;
         }
 
-        internal bool HasMessage(string message)
-        {
-            return FindMessage(GetType(), message, null) != null;
-        }
-
         // Calls a parameterless message through a cached delegate; false when the class has none.
         internal bool SendMessage(string message)
         {
@@ -96,21 +91,6 @@ namespace UnityEngine
             m_invokes.Add(new Invocation { Method = methodName, Time = Engine.s_time + time, Repeat = repeatRate });
         }
 
-        public void CancelInvoke()
-        {
-            m_invokes.Clear();
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            m_invokes.RemoveAll(invocation => invocation.Method == methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return m_invokes.Exists(invocation => invocation.Method == methodName);
-        }
-
         internal void RunInvokes()
         {
             foreach (Invocation invocation in m_invokes.ToArray())
@@ -138,16 +118,6 @@ namespace UnityEngine
             m_coroutines.Add(coroutine);
             coroutine.Step(false);
             return coroutine;
-        }
-
-        public void StopCoroutine(Coroutine coroutine)
-        {
-            m_coroutines.Remove(coroutine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            m_coroutines.Clear();
         }
 
         internal void RunCoroutines(bool fixedStep)

@@ -174,10 +174,6 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (field.IsNotSerialized)
-                        {
-                            continue;
-                        }
                         object value = CopyValue(field.GetValue(source), 0);
                         if (value != Skip)
                         {
@@ -309,7 +305,6 @@ namespace UnityEngine
             set => m_enabled = value;
         }
 
-        public bool isActiveAndEnabled => m_enabled && gameObject.activeInHierarchy;
     }
 
     public sealed class GameObject : Object
@@ -319,7 +314,6 @@ namespace UnityEngine
         private readonly Transform m_transform;
 
         public int layer;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object")
         {
@@ -331,20 +325,11 @@ namespace UnityEngine
             m_transform = (Transform)AttachComponent(typeof(Transform), false);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-            {
-                AddComponent(type);
-            }
-        }
-
         internal GameObject(string name, bool unused) : this(name)
         {
         }
 
         public Transform transform => m_transform;
-        public GameObject gameObject => this;
         public bool activeSelf => m_activeSelf;
 
         public bool activeInHierarchy

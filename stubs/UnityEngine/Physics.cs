@@ -100,8 +100,6 @@ namespace UnityEngine
         public bool isTrigger;
         public bool enabled = true;
 
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-
         public Bounds bounds
         {
             get

@@ -9,8 +9,6 @@ namespace UnityEngine
         private Vector3[] m_vertices = new Vector3[0];
         private int[] m_triangles = new int[0];
 
-        public Vector3[] vertices => (Vector3[])m_vertices.Clone();
-        public int[] triangles => (int[])m_triangles.Clone();
         public Vector3[] normals { get; private set; } = new Vector3[0];
         public Bounds bounds { get; private set; }
 
@@ -55,12 +53,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-
-        public Mesh mesh
-        {
-            get => sharedMesh;
-            set => sharedMesh = value;
-        }
     }
 
     public class Renderer : Component
@@ -74,8 +66,6 @@ namespace UnityEngine
             get => (Material[])m_materials.Clone();
             set => m_materials = value != null ? (Material[])value.Clone() : new Material[0];
         }
-
-        public Material sharedMaterial => m_materials.Length != 0 ? m_materials[0] : null;
 
         // World bounds: the mesh bounds' 8 corners carried through the transform.
         public Bounds bounds

@@ -11,19 +11,7 @@ namespace UnityEngine
         internal Quaternion m_localRotation = Quaternion.identity;
         internal Vector3 m_localScale = Vector3.one;
 
-        public Transform parent
-        {
-            get => m_parent;
-            set => SetParent(value, true);
-        }
-
-        public Transform root => m_parent == null ? this : m_parent.root;
-        public int childCount => m_children.Count;
-
-        public Transform GetChild(int index)
-        {
-            return m_children[index];
-        }
+        public Transform parent => m_parent;
 
         public Transform Find(string childName)
         {
@@ -78,12 +66,6 @@ namespace UnityEngine
             set => m_localScale = value;
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => m_localRotation.eulerAngles;
-            set => m_localRotation = Quaternion.Euler(value);
-        }
-
         public Vector3 position
         {
             get => m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition);
@@ -94,12 +76,6 @@ namespace UnityEngine
         {
             get => m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation;
             set => m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value;
-        }
-
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
         }
 
         public Vector3 lossyScale => m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale);
@@ -131,9 +107,5 @@ namespace UnityEngine
             return Quaternion.Inverse(rotation) * direction;
         }
 
-        public void Rotate(Vector3 eulers)
-        {
-            m_localRotation = m_localRotation * Quaternion.Euler(eulers);
-        }
     }
 }
