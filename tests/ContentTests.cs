@@ -38,6 +38,7 @@ namespace CalreTo.Tests
             {
                 Assert.Contains(line, GameFixture.LoadLog);
             }
+            Assert.DoesNotContain("[Warning", GameFixture.LoadLog);
         }
 
         [Fact]

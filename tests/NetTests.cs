@@ -59,6 +59,9 @@ namespace CalreTo.Tests
             Engine.Run(0.2f);
             Assert.Equal("Fish1:2;Boar:5", zdo.GetString(Caught));
             Assert.NotNull(net.transform.parent.Find("Ring15").Find("Fish1_CaughtVisual"));
+            DynamicRope rope = net.transform.parent.GetComponentInChildren<DynamicRope>();
+            Assert.True((rope.PointA.position + rope.PointB.position) / 2f == rope.transform.position);
+            Assert.Equal((rope.PointA.position - rope.PointB.position).magnitude / 2f, rope.transform.lossyScale.y, 3);
 
             body.linearVelocity = Vector3.zero;
             Assert.True(p.Interact(cleat, false, false));

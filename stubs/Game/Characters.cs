@@ -114,11 +114,6 @@ public class Player : Humanoid
         m_selectedPiece = piece;
     }
 
-    public GameObject GetPlacementGhost()
-    {
-        return m_placementGhost;
-    }
-
     public PlacementStatus GetPlacementStatus()
     {
         return m_placementStatus;

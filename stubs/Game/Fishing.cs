@@ -23,8 +23,6 @@ public class Fish : MonoBehaviour
     public EffectList m_jumpEffects = new EffectList();
     public List<BaitSetting> m_baits = new List<BaitSetting>();
 
-    private ZNetView m_nview;
-
     [Serializable]
     public class BaitSetting
     {
@@ -35,7 +33,6 @@ public class Fish : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
-        m_nview = GetComponent<ZNetView>();
     }
 }
 
@@ -46,19 +43,10 @@ public class FishingFloat : MonoBehaviour
     public float m_hookedStaminaPerSecMaxSkill = 4f;
     public float m_pullStaminaUse = 8f;
 
-    private Character m_owner;
-    private Vector3 m_velocity;
-
+    // Casting itself is not played here; the plug-in patches this call.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Setup(Character owner, Vector3 velocity, ItemDrop.ItemData item)
     {
-        m_owner = owner;
-        m_velocity = velocity;
-    }
-
-    public Character GetOwner()
-    {
-        return m_owner;
     }
 }
 
@@ -68,7 +56,6 @@ public class Projectile : MonoBehaviour
     public float m_gravity = 9.81f;
     public bool m_respawnItemOnHit = true;
 
-    private Character m_owner;
     private Vector3 m_vel;
     private ItemDrop.ItemData m_spawnItem;
     private bool m_didHit;
@@ -77,7 +64,6 @@ public class Projectile : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Setup(Character owner, Vector3 velocity, ItemDrop.ItemData item)
     {
-        m_owner = owner;
         m_vel = velocity;
         m_spawnItem = item;
         m_nview = GetComponent<ZNetView>();

@@ -60,12 +60,9 @@ public class ItemDrop : MonoBehaviour
 {
     public ItemData m_itemData = new ItemData();
 
-    private ZNetView m_nview;
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
-        m_nview = GetComponent<ZNetView>();
         // A copy refers to itself as its drop prefab; point it back to the registered prefab.
         if (ZNetScene.instance != null)
         {

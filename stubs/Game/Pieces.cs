@@ -100,14 +100,9 @@ public class Ship : MonoBehaviour
     public float m_sailForceFactor = 0.1f;
     public float m_backwardForce = 0.5f;
 
-    private Rigidbody m_body;
-    private ZNetView m_nview;
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
-        m_body = GetComponent<Rigidbody>();
-        m_nview = GetComponent<ZNetView>();
         if (m_shipControlls == null)
         {
             m_shipControlls = GetComponentInChildren<ShipControlls>();
