@@ -374,7 +374,6 @@ namespace UnityEngine
                 return new Vector2((float)(r * Math.Cos(angle)), (float)(r * Math.Sin(angle)));
             }
         }
-
     }
 
     public struct Bounds

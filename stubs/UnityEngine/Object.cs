@@ -142,7 +142,7 @@ namespace UnityEngine
 
             public GameObject CopyObjects(GameObject original)
             {
-                GameObject copy = new GameObject(original.name, true);
+                GameObject copy = new GameObject(original.name);
                 copy.m_activeSelf = original.m_activeSelf;
                 copy.layer = original.layer;
                 Transform from = original.transform;
@@ -297,14 +297,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        private bool m_enabled = true;
-
-        public bool enabled
-        {
-            get => m_enabled;
-            set => m_enabled = value;
-        }
-
+        public bool enabled { get; set; } = true;
     }
 
     public sealed class GameObject : Object
@@ -315,18 +308,10 @@ namespace UnityEngine
 
         public int layer;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
             m_transform = (Transform)AttachComponent(typeof(Transform), false);
-        }
-
-        internal GameObject(string name, bool unused) : this(name)
-        {
         }
 
         public Transform transform => m_transform;

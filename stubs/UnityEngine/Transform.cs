@@ -106,6 +106,5 @@ namespace UnityEngine
         {
             return Quaternion.Inverse(rotation) * direction;
         }
-
     }
 }
