@@ -18,7 +18,7 @@ namespace UnityEngine
         internal static readonly List<Rigidbody> s_bodies = new List<Rigidbody>();
         internal static readonly List<Collider> s_colliders = new List<Collider>();
         private static readonly List<(Object Target, double Time)> s_destroys = new List<(Object, double)>();
-        private static readonly HashSet<(Collider, Collider)> s_touching = new HashSet<(Collider, Collider)>();
+        private static HashSet<(Collider, Collider)> s_touching = new HashSet<(Collider, Collider)>();
 
         internal static void Register(Component component)
         {
@@ -108,13 +108,14 @@ namespace UnityEngine
         private static void SendTriggers()
         {
             HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
-            foreach (Collider trigger in s_colliders.ToArray())
+            Collider[] colliders = s_colliders.ToArray();
+            foreach (Collider trigger in colliders)
             {
                 if (!trigger.isTrigger || !trigger.IsLive())
                 {
                     continue;
                 }
-                foreach (Collider other in s_colliders.ToArray())
+                foreach (Collider other in colliders)
                 {
                     if (other.gameObject == trigger.gameObject || !other.IsLive() || !trigger.Overlaps(other) || !trigger.IsLive())
                     {
@@ -131,8 +132,7 @@ namespace UnityEngine
                     }
                 }
             }
-            s_touching.Clear();
-            s_touching.UnionWith(touching);
+            s_touching = touching;
         }
 
         private static void RunDestroys()

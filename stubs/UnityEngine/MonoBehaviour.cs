@@ -38,8 +38,8 @@ namespace UnityEngine
             return found;
         }
 
-        // Calls a parameterless message through a cached delegate; false when the class has none.
-        internal bool SendMessage(string message)
+        // Calls a parameterless message, if the class has it, through a cached delegate.
+        internal void SendMessage(string message)
         {
             if (!m_delegates.TryGetValue(message, out Delegate action))
             {
@@ -57,7 +57,6 @@ namespace UnityEngine
             {
                 StartCoroutine(routine());
             }
-            return action != null;
         }
 
         internal void SendMessage(string message, Collider other)

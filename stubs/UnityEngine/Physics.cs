@@ -100,20 +100,7 @@ namespace UnityEngine
         public bool isTrigger;
         public bool enabled = true;
 
-        public Bounds bounds
-        {
-            get
-            {
-                Bounds local = LocalBounds();
-                Bounds world = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 corner = local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
-                    world.Encapsulate(transform.TransformPoint(corner));
-                }
-                return world;
-            }
-        }
+        public Bounds bounds => transform.TransformBounds(LocalBounds());
 
         internal bool IsLive()
         {

@@ -77,17 +77,7 @@ namespace UnityEngine
                 {
                     return new Bounds(transform.position, Vector3.zero);
                 }
-                Bounds local = filter.sharedMesh.bounds;
-                Bounds world = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
-                for (int i = 1; i < 8; i++)
-                {
-                    Vector3 corner = new Vector3(
-                        (i & 1) != 0 ? local.max.x : local.min.x,
-                        (i & 2) != 0 ? local.max.y : local.min.y,
-                        (i & 4) != 0 ? local.max.z : local.min.z);
-                    world.Encapsulate(transform.TransformPoint(corner));
-                }
-                return world;
+                return transform.TransformBounds(filter.sharedMesh.bounds);
             }
         }
     }

@@ -97,6 +97,20 @@ namespace UnityEngine
             return new Vector3(local.x / m_localScale.x, local.y / m_localScale.y, local.z / m_localScale.z);
         }
 
+        // World bounds of local bounds: their 8 corners carried through this transform.
+        internal Bounds TransformBounds(Bounds local)
+        {
+            Bounds world = new Bounds(TransformPoint(local.min), Vector3.zero);
+            for (int i = 1; i < 8; i++)
+            {
+                world.Encapsulate(TransformPoint(new Vector3(
+                    (i & 1) != 0 ? local.max.x : local.min.x,
+                    (i & 2) != 0 ? local.max.y : local.min.y,
+                    (i & 4) != 0 ? local.max.z : local.min.z)));
+            }
+            return world;
+        }
+
         public Vector3 TransformDirection(Vector3 direction)
         {
             return rotation * direction;
