@@ -42,6 +42,10 @@ namespace CalreTo
         /// </summary>
         private GameObject m_caughtFishVisual;
 
+        // The deploy time of the catch this client last took; until the owner's reset changes it,
+        // the stale count offers that catch again, so it is not taken twice.
+        private long m_extractedPlacedTimeSec = -1L;
+
         private void Awake()
         {
             m_nview = GetComponent<ZNetView>();
@@ -189,7 +193,8 @@ namespace CalreTo
 
         private void Extract(Humanoid character)
         {
-            if (GetFishCount() <= 0)
+            long placedTimeSec = m_nview.GetZDO().GetLong(KeyPlacedTimeSec, -1L);
+            if (GetFishCount() <= 0 || placedTimeSec == m_extractedPlacedTimeSec)
             {
                 return;
             }
@@ -229,6 +234,7 @@ namespace CalreTo
                 }
             }
 
+            m_extractedPlacedTimeSec = placedTimeSec;
             // Sent as an RPC so the ZDO owner clears the count, since other clients cannot write
             // it.
             m_nview.InvokeRPC("RPC_Extract", new object[0]); // RPC_Extract checks GetFishCount() itself.

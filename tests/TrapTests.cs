@@ -82,7 +82,7 @@ namespace CalreTo.Tests
         }
 
         [Fact]
-        public void UnknownSpeciesExtractLeavesTheTrapFull()
+        public void ExtractOfAnUnknownSpeciesLeavesTheTrapFullAndAStaleCountGivesOnce()
         {
             Player p = G.NewPlayer(new Vector3(300f, 31f, -310f));
             FishTrap trap = World.Spawn("OdinFishTrap", new Vector3(300f, 30f, -300f)).GetComponent<FishTrap>();
@@ -92,6 +92,13 @@ namespace CalreTo.Tests
             Assert.Equal(1, G.Zdo(trap).GetInt("OdinFishTrap_Count"));
             Assert.Contains("( 1 / 1 )", trap.GetHoverText());
             Assert.Empty(p.GetInventory().GetAllItems());
+
+            // Owned elsewhere: the reset hasn't come back, yet a second use takes nothing.
+            G.Zdo(trap).Set("OdinFishTrap_Species", "Fish1");
+            G.Zdo(trap).SetOwner(2L);
+            p.Interact(trap.gameObject, false, false);
+            p.Interact(trap.gameObject, false, false);
+            Assert.Equal(1, p.GetInventory().CountItems("$animal_fish1", 1));
             Object.Destroy(trap.gameObject);
         }
     }

@@ -108,9 +108,14 @@ public class ZNetView : MonoBehaviour
         m_functions[name] = (sender, args) => f(sender, (T1)args[0], (T2)args[1]);
     }
 
-    // There is only this machine, so the handler runs here at once.
+    // Goes to the ZDO's owner: run here at once when that is this machine; an owner elsewhere
+    // is on no network here, so it never arrives.
     public void InvokeRPC(string name, params object[] parameters)
     {
+        if (!IsOwner())
+        {
+            return;
+        }
         Action<long, object[]> handler;
         if (!m_functions.TryGetValue(name, out handler))
         {
