@@ -22,16 +22,16 @@ namespace CalreTo
         };
 
         /// <summary>
-        /// ObjectDB.Awake runs more than once per session; without this flag the clones would be
-        /// added again each time.
+        /// ObjectDB.Awake runs more than once per session; each new database gets the clones once,
+        /// and the one already done is not given them again.
         /// </summary>
-        private static bool _applied;
+        private static ObjectDB _appliedTo;
 
         private static void Postfix(ObjectDB __instance)
         {
             // Without ZNetScene the station prefabs cannot be found, so the patch waits for a
-            // later Awake with _applied still false.
-            if (_applied || !ZNetScene.instance)
+            // later Awake.
+            if (_appliedTo == __instance || !ZNetScene.instance)
             {
                 return;
             }
@@ -72,7 +72,7 @@ namespace CalreTo
             // Appended after every existing recipe, so everything already in the
             // list keeps its position.
             __instance.m_recipes.AddRange(workbenchClones);
-            _applied = true;
+            _appliedTo = __instance;
         }
 
         private static bool UsesFish(Recipe recipe)

@@ -52,6 +52,17 @@ namespace CalreTo.Tests
                 Assert.Single(recipes, r => r.m_craftingStation == prep && r.m_minStationLevel == 1);
                 Assert.Equal(copied ? new[] { 2 } : new int[0], recipes.Where(r => r.m_craftingStation == bench).Select(r => r.m_minStationLevel));
             }
+
+            // Another world in the same session: its new database gets the copies too.
+            ObjectDB loaded = ObjectDB.instance;
+            GameObject db = new GameObject("_ObjectDB");
+            db.SetActive(false);
+            ObjectDB fresh = db.AddComponent<ObjectDB>();
+            fresh.m_recipes.AddRange(loaded.m_recipes.Where(r => r.m_craftingStation == prep));
+            db.SetActive(true);
+            ObjectDB.instance = loaded;
+            Assert.Equal(2, fresh.m_recipes.Count(r => r.m_craftingStation == bench));
+            Object.Destroy(db);
         }
 
         [Fact]
