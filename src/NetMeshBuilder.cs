@@ -63,7 +63,8 @@ namespace CalreTo
                 int seg1 = (seg + 1) % segments;
                 int a = lastRingStart + seg;
                 int b = lastRingStart + seg1;
-                triangles.Add(a); triangles.Add(b); triangles.Add(tipIndex);
+                // Wound like the side walls, so the cap faces out of the tail.
+                triangles.Add(b); triangles.Add(a); triangles.Add(tipIndex);
             }
 
             Mesh mesh = new Mesh();

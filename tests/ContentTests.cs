@@ -25,6 +25,9 @@ namespace CalreTo.Tests
             Assert.Equal(new[] { "Wood", "Resin", "DeerHide" }, piece.m_resources.Select(r => r.m_resItem.name));
             Assert.NotNull(trap.transform.Find("SlatCrateVisual"));
             Assert.NotNull(trap.GetComponent<FishTrap>());
+            // The folded net's end cap faces out of its tail, down the -z axis.
+            Vector3[] normals = G.Prefab("OdinFishNet").transform.Find("FishNetVisual").GetComponent<MeshFilter>().sharedMesh.normals;
+            Assert.True(normals[^1].z < -0.99f);
 
             foreach ((string name, string look) in new[] { ("OdinFishNet", "FishNetVisual"), ("OdinFishPole", "FishPoleVisual"), ("OdinKlippfisk", null) })
             {
