@@ -289,36 +289,21 @@ namespace CalreTo
         // A plain PNG embedded in the DLL.
         private Texture2D LoadKlippfiskTexture()
         {
-            using (System.IO.Stream stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(KlippfiskTextureResource))
+            byte[] bytes = CustomIcons.ReadResource(KlippfiskTextureResource);
+            if (bytes == null)
             {
-                if (stream == null)
-                {
-                    Log.LogWarning("[Klippfisk] embedded resource not found: " + KlippfiskTextureResource);
-                    return null;
-                }
-                // Stream.Read can return fewer bytes than asked, so it is read in a loop until
-                // full or at end of stream.
-                byte[] bytes = new byte[stream.Length];
-                int total = 0;
-                while (total < bytes.Length)
-                {
-                    int read = stream.Read(bytes, total, bytes.Length - total);
-                    if (read <= 0)
-                    {
-                        break;
-                    }
-                    total += read;
-                }
-                // LoadImage resizes the texture to the PNG's dimensions, so 2x2 only serves as a
-                // placeholder.
-                Texture2D texture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-                if (!texture.LoadImage(bytes))
-                {
-                    Log.LogWarning("[Klippfisk] could not decode " + KlippfiskTextureResource);
-                    return null;
-                }
-                return texture;
+                Log.LogWarning("[Klippfisk] embedded resource not found: " + KlippfiskTextureResource);
+                return null;
             }
+            // LoadImage resizes the texture to the PNG's dimensions, so 2x2 only serves as a
+            // placeholder.
+            Texture2D texture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
+            if (!texture.LoadImage(bytes))
+            {
+                Log.LogWarning("[Klippfisk] could not decode " + KlippfiskTextureResource);
+                return null;
+            }
+            return texture;
         }
 
         private void CreateFishNetItem()
