@@ -51,13 +51,13 @@ namespace CalreTo
             m_nview = GetComponent<ZNetView>();
             // A view with no ZDO (such as the prefab itself or a ghost) registers no RPC and
             // starts no polling.
-            if ((object)(m_nview.GetZDO()) == null)
+            if (m_nview.GetZDO() == null)
             {
                 return;
             }
             // Only the owner writes the start time, and only when unset, so reloading a saved trap
             // keeps its original timer rather than restarting it.
-            if (m_nview.IsOwner() && m_nview.GetZDO().GetLong(KeyPlacedTimeSec, -1L) == -1L && (bool)ZNet.instance)
+            if (m_nview.IsOwner() && m_nview.GetZDO().GetLong(KeyPlacedTimeSec, -1L) == -1L && ZNet.instance != null)
             {
                 // First time this trap exists in the world - start the delay at once.
                 m_nview.GetZDO().Set(KeyPlacedTimeSec, (long)ZNet.instance.GetTimeSeconds());
@@ -123,7 +123,7 @@ namespace CalreTo
             {
                 return; // Already holding one - nothing more can come in until the player empties it.
             }
-            if ((!ZNet.instance))
+            if (!ZNet.instance)
             {
                 return;
             }
@@ -147,16 +147,16 @@ namespace CalreTo
         {
             // Takes the first qualifying fish in the overlap order and stops, so at most one fish
             // is caught per check.
-            foreach (Collider region in Physics.OverlapSphere(base.transform.position, FishCatchRadius))
+            foreach (Collider collider in Physics.OverlapSphere(transform.position, FishCatchRadius))
             {
                 // Match on the Fish component itself, not the name.
-                Fish fish = region.GetComponentInParent<Fish>();
-                if ((fish == null) || !fish.enabled)
+                Fish fish = collider.GetComponentInParent<Fish>();
+                if (fish == null || !fish.enabled)
                 {
                     continue;
                 }
                 ZNetView fishView = fish.GetComponent<ZNetView>();
-                if ((fishView == null) || !fishView.IsValid())
+                if (fishView == null || !fishView.IsValid())
                 {
                     continue;
                 }
@@ -184,7 +184,7 @@ namespace CalreTo
 
         private int GetFishCount()
         {
-            if (((Object)m_nview == (Object)null) || (!m_nview.IsValid()))
+            if (m_nview == null || !m_nview.IsValid())
             {
                 return 0;
             }
@@ -223,12 +223,12 @@ namespace CalreTo
             if (!character.GetInventory().AddItem(fishData))
             {
                 // No room - drop it next to the trap instead.
-                Vector2 zpos = Random.insideUnitCircle * 0.5f;
+                Vector2 offset = Random.insideUnitCircle * 0.5f;
                 // Scatters the drop up to 0.5 units around the spawn point so repeated drops don't
                 // stack exactly.
-                Vector3 dropPos = m_spawnPoint.position + new Vector3(zpos.x, 0f, zpos.y);
-                ItemDrop dropped = Instantiate<GameObject>(prefab, dropPos, Quaternion.identity).GetComponent<ItemDrop>();
-                if ((bool)dropped)
+                Vector3 dropPos = m_spawnPoint.position + new Vector3(offset.x, 0f, offset.y);
+                ItemDrop dropped = Instantiate(prefab, dropPos, Quaternion.identity).GetComponent<ItemDrop>();
+                if (dropped != null)
                 {
                     dropped.SetQuality(TrappedFishQuality);
                 }
@@ -237,7 +237,7 @@ namespace CalreTo
             m_extractedPlacedTimeSec = placedTimeSec;
             // Sent as an RPC so the ZDO owner clears the count, since other clients cannot write
             // it.
-            m_nview.InvokeRPC("RPC_Extract", new object[0]); // RPC_Extract checks GetFishCount() itself.
+            m_nview.InvokeRPC("RPC_Extract"); // RPC_Extract checks GetFishCount() itself.
         }
 
         private void RPC_Extract(long caller)
@@ -259,7 +259,7 @@ namespace CalreTo
             // Empty species; a later extract with a count set would look up "" and fail into the
             // unknown-prefab warning.
             m_nview.GetZDO().Set(KeySpecies, "");
-            if ((bool)ZNet.instance)
+            if (ZNet.instance != null)
             {
                 // Start the delay over.
                 m_nview.GetZDO().Set(KeyPlacedTimeSec, (long)ZNet.instance.GetTimeSeconds());
