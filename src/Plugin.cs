@@ -274,10 +274,10 @@ namespace CalreTo
             }
 
             Material[] materials = renderer.sharedMaterials;
-            Material sharedShieldMaterial = materials[0];
+            Material sharedMaterial = materials[0];
             // A new Material copied from the original, so CarrotSoup's own shared material keeps
             // its texture.
-            Material material = new Material(sharedShieldMaterial)
+            Material material = new Material(sharedMaterial)
             {
                 mainTexture = texture,
             };
@@ -372,8 +372,8 @@ namespace CalreTo
             // Uses the ammo type given to NeckTail, so the pole only draws Neck Tail as bait.
             shared.m_ammoType = OdinFishingBait.NeckTailAmmoType;
             // A shorter cast than the vanilla rod.
-            shared.m_attack.m_projectileVel *= 0.6f;
-            shared.m_attack.m_projectileVelMin *= 0.6f;
+            shared.m_attack.m_projectileVel *= FishingPoleTuning.ThrowSpeedScale;
+            shared.m_attack.m_projectileVelMin *= FishingPoleTuning.ThrowSpeedScale;
 
             Log.LogInfo($"{PluginName} {PluginVersion}: fishing pole item registered");
         }

@@ -30,7 +30,7 @@ internal static class VanillaFishingStaminaPatch
 // ============================================================
 // Fishing pole range and throw tuning values.
 // ============================================================
-internal static class FishingPoleRangePatch
+internal static class FishingPoleTuning
 {
     public const float RangeMeters = 10.0f;
 
