@@ -45,7 +45,7 @@ namespace CalreTo
         {
             if (ShipView == null || !ShipView.IsValid()) return;
 
-            string raw = ShipView.GetZDO().GetString("OdinNetCaughtFish", "");
+            string raw = ShipView.GetZDO().GetString(ShipNetAttachPoint.KeyCaughtFish, "");
             (string Species, int Quality)[] caught = ParseCaughtFish(raw);
 
             // A shorter record means it was cleared or replaced, so everything is respawned from

@@ -180,10 +180,9 @@ internal static class SpearFishDropItemPatch
             return;
         }
 
-        // These literal keys have to match KeySpearedSpecies and KeySpearedQuality, which the
-        // awake and pickup patches also read.
-        nview.GetZDO().Set("OdinSpearedFishSpecies", species);
-        nview.GetZDO().Set("OdinSpearedFishQuality", quality);
+        // The awake and pickup patches read the same keys.
+        nview.GetZDO().Set(SpearFishRegistry.KeySpearedSpecies, species);
+        nview.GetZDO().Set(SpearFishRegistry.KeySpearedQuality, quality);
 
         SpearFishDecoration.EnsureAttached(__result.gameObject);
     }
@@ -202,7 +201,7 @@ internal static class SpearFishAwakePatch
 
         // Re-attach the decoration to items that were tagged before
         // (e.g. loaded from save or created on another client).
-        string species = nview.GetZDO().GetString("OdinSpearedFishSpecies", "");
+        string species = nview.GetZDO().GetString(SpearFishRegistry.KeySpearedSpecies, "");
 
         if (string.IsNullOrEmpty(species))
         {
@@ -243,7 +242,7 @@ internal class SpearFishDecoration : MonoBehaviour
             return;
         }
 
-        string species = m_nview.GetZDO().GetString("OdinSpearedFishSpecies", "");
+        string species = m_nview.GetZDO().GetString(SpearFishRegistry.KeySpearedSpecies, "");
 
         if (string.IsNullOrEmpty(species))
         {
@@ -281,7 +280,7 @@ internal static class SpearedFishPickupPatch
             return;
         }
 
-        string species = zdo.GetString("OdinSpearedFishSpecies", "");
+        string species = zdo.GetString(SpearFishRegistry.KeySpearedSpecies, "");
         if (string.IsNullOrEmpty(species))
         {
             return;
@@ -289,7 +288,7 @@ internal static class SpearedFishPickupPatch
 
         // Read in the Prefix because a successful pickup may destroy the object before the Postfix
         // runs; quality defaults to 1.
-        __state = (species, zdo.GetInt("OdinSpearedFishQuality", 1));
+        __state = (species, zdo.GetInt(SpearFishRegistry.KeySpearedQuality, 1));
     }
 
     private static void Postfix(Humanoid __instance, bool __result, (string Species, int Quality)? __state)
