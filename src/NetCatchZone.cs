@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Jotunn.Managers;
 using UnityEngine;
 
 namespace CalreTo

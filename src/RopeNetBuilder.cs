@@ -56,7 +56,6 @@ namespace CalreTo
             Rigidbody previousBody = proxyBody;
             float ring0Y = 0f;
             NetCatchZone catchZone = null;
-            NetFishCollector collector = null;
             NetDeployState deployState = netVisual.AddComponent<NetDeployState>();
             // Init reads ship speed now, so the initial blend matches the spawn moment.
             deployState.Init(shipBody, anchor);
@@ -68,7 +67,7 @@ namespace CalreTo
                 int numPoints = RingCount;
                 // Radius falls linearly: ring 0 is 1.5, ring 15 is 1.5*6/21 ≈ 0.43, and ring 20 is
                 // about 0.07; it never reaches zero.
-                float radius = MouthRadius * (RingCount - i) / (float)RingCount;
+                float radius = MouthRadius * (RingCount - i) / RingCount;
                 // All rings sit at ring 0's height, which is one mouth radius below the net origin.
                 float ringY = i == 0 ? -radius : ring0Y;
                 if (i == 0)
@@ -175,7 +174,7 @@ namespace CalreTo
             }
 
             // Fish collector: shows caught fish and creatures at their rings and limits the net's capacity.
-            collector = netVisual.AddComponent<NetFishCollector>();
+            NetFishCollector collector = netVisual.AddComponent<NetFishCollector>();
             collector.FishAnchor = ringTransforms[FishRingIndex];
             collector.FishAnchorRadius = actualRingRadii[FishRingIndex];
             collector.CreatureAnchor = ringTransforms[CreatureRingIndex];
