@@ -1,5 +1,4 @@
 // Stand-in of the host game: water, biomes, localization, and the world start with the vanilla content.
-using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
